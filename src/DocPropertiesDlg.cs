@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
 using iManage10.Properties;
-using DMSConnector = iwto.Connector;
 using iManage10;
 
 namespace iManage10

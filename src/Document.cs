@@ -3,8 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Security.Cryptography.X509Certificates;
 using DmsNetCommon;
-using IWInterfaces;
-using DMSConnector = iwto.Connector;
 
 
 namespace iManage10
@@ -17,7 +15,7 @@ namespace iManage10
     {
         protected string uniqueId_ = System.Guid.NewGuid().ToString();
         public CServer Server { get { return server_; } }
-        public IWInterfaces.ischema Schema { get { return server_.Schema; } }
+        public ischema Schema { get { return server_.Schema; } }
         public string UniqueId { get { return uniqueId_; } } 
         public string LocalFileName { get { return localFileName_; } }
         /// <summary>

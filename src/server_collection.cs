@@ -4,10 +4,10 @@ using System.Linq;
 using System.IO;
 using System.Windows.Forms;
 using System.Xml;
+using DmsNetCommon;
 
 using System.Diagnostics;
 
-using iManage.IWInterfaces;
 using iManage.Work.Tools.Host;
 
 

@@ -12,13 +12,11 @@ using System.Runtime.InteropServices;
 using DmsNetCommon;
 using System.Diagnostics;
 using iManage.Work.Tools.Host;
-using iManage.Work.Services.FileServices;
 using iManage10.Properties;
 using Newtonsoft.Json.Bson;
 
 namespace iManage10
 {
-    using PropertyList = SortedList<UInt32, PropertyValue>;
     using Galtarix.PowerPDF.globals;
     using EntryObject = System.Collections.Generic.KeyValuePair<string, object>;
 

@@ -77,7 +77,7 @@ namespace iManage10
             HttpWebResponse response = null;
             try
             {
-                response = (HttpWebResponse)request.GetResponse();
+                using (response = (HttpWebResponse)request.GetResponse())
                 if (HttpStatusCode.OK == response.StatusCode)
                 {
                     //Application will load specific IDMSNet-Schema by checking response from/api of serverURL-- if V2 is present load IDMSNet-Schema v2

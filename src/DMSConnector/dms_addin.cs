@@ -25,4 +25,11 @@ namespace DMSConnector
         CLOSE_NORMAL = 0,
         CLOSE_CANNOTOPEN = 1
     }
+
+    public enum OpenMode
+    {
+        OPEN_NONE = 0,
+        OPEN_READONLY,
+        OPEN_READWRITE
+    }
 }
