@@ -8,7 +8,7 @@ dotnet build iManage10.sln -nologo -v q
 case "${1:-}" in
   test)
     # The tests keep their server list, settings and working folders in a folder of their own.
-    export XDG_CONFIG_HOME="$(mktemp -d)"
+    export XDG_CONFIG_HOME="$(mktemp -d)" XDG_DATA_HOME="$(mktemp -d)"
     runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
     xvfb-run -a mono "$runner" tests/bin/Debug/net48/Tests.dll -noappdomain -parallel none
     ;;

@@ -138,7 +138,7 @@ namespace iManage10
                 if (sao == SAVEASOPTION.SA_REPLACEORIGINAL)
                 {
                     saved = sh_.UploadFile(file, server, original.Profile, original.DocID, sao);
-                    if (saved.DocProfile == null)
+                    if (saved == null || saved.DocProfile == null)
                         return null;
                     original.UpdateProfile(saved);
                     return original;
