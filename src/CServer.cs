@@ -14,7 +14,6 @@ namespace iManage10
     {
         protected string url_;
         protected string authtoken_;
-        protected HashSet<string> versions_;
 
         public string Url { get { return url_; } }
         /// <summary>
@@ -75,7 +74,6 @@ namespace iManage10
         {
             url_ = session.Url;
             Schema = schema;
-            versions_ = versions;
             Handler = sh;
             UI = ui;
             Use_Oauth2 = use_oauth2;
@@ -135,7 +133,6 @@ namespace iManage10
         public test_server(string url, HashSet<string> versions, server_handler sh)
         {
             url_ = url;
-            versions_ = versions;
             Handler = sh;
         }
     }
