@@ -30,7 +30,8 @@ namespace iManage10
         }
         private void DocPropertiesDlg_Load(object sender, EventArgs e)
         {
-            Text = Resources.MenuDocPropsTooltip;
+            if (string.IsNullOrEmpty(Text))
+                Text = Resources.MenuDocPropsTooltip;
             // Restore the saved placement, then pull it back onto the working area of the screen
             // it falls on.
             Location = Settings.Default.DocPropertiesLocation;

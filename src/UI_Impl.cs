@@ -31,8 +31,7 @@ namespace iManage10
 
         /// <summary>
         /// Always asks for OAuth2. With no server the URL is empty and the cache flag is true. The
-        /// session is then null, so try_connect's catch shows an error box and the Connected check
-        /// below throws.
+        /// session is then null, so try_connect's catch shows an error box and null is returned.
         /// </summary>
         public IWHostSession2 CreateSession(CServer server)
         {
@@ -40,7 +39,7 @@ namespace iManage10
             bool _use_credscache = (null == server) || server.Use_CredCache;
             IWHostSession2 _session = session_factory.session_creator(_url, true, _use_credscache);
             try_connect(_session);
-            if (_session.Connected && null != log_)
+            if (null != _session && _session.Connected && null != log_)
             {
                 log_.TraceData(System.Diagnostics.TraceEventType.Verbose, 1, "Server connected: \"" + _url + "\"");
             }
@@ -127,14 +126,14 @@ namespace iManage10
                         {
                             pickedProfiles.Add(new PickedProfile(selected_cserver, profile));
                         }
-                        // Hands the sessions back to the collection after use. This call is
-                        // reached only when the dialog returns OK.
-                        servers.get_back_sessions(sessions, wicker.SelectedSession.Domain);
                         if (null != wicker.PickerObject.SelectedAction)
                         {
                             is_readonly = (2 == wicker.PickerObject.SelectedAction.ID);
                         }
                     }
+                    // Hands the sessions back to the collection after use, also when the dialog
+                    // is cancelled.
+                    servers.get_back_sessions(sessions, wicker.SelectedSession.Domain);
                 }
             }
             else

@@ -505,8 +505,9 @@ namespace iManage10
                 XmlReader reader = XmlReader.Create(new StreamReader(
                 Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\"
                 + Properties.Settings.Default.imanage_config_file_relative_path
-                ));
+                ), new XmlReaderSettings { CloseInput = true });
 
+                using (reader)
                 while (reader.Read())
                 {
                     if (reader.IsStartElement())
@@ -551,6 +552,7 @@ namespace iManage10
                     string last_imanage_dat_format = null;
 
 
+                    using (reader) using (xtr)
                     while (xtr.Read())
                         if (xtr.NodeType == XmlNodeType.Element)
                         {
@@ -600,14 +602,18 @@ namespace iManage10
                                 }
                                 catch (System.Net.WebException wex)
                                 {
-                                    // Only WebException and ArgumentNullException are caught per
-                                    // server. Any other SystemException ends the whole load and
-                                    // falls through to the office import below.
+                                    // WebException, ArgumentNullException and UriFormatException are
+                                    // caught per server. Any other SystemException ends the whole
+                                    // load and falls through to the office import below.
                                     this.log_.TraceEvent(TraceEventType.Information, 1, "Can't communicate with server: \"" + url + "\"" + wex.Message);
                                 }
                                 catch (System.ArgumentNullException te)
                                 {
                                     this.log_.TraceEvent(TraceEventType.Information, 1, "Can't communicate with server: \"" + url + "\"" + te.Message);
+                                }
+                                catch (System.UriFormatException ufe)
+                                {
+                                    this.log_.TraceEvent(TraceEventType.Information, 1, "Can't communicate with server: \"" + url + "\"" + ufe.Message);
                                 }
                             }
                         }
@@ -657,8 +663,8 @@ namespace iManage10
             try
             {
                 // The file is rewritten from scratch on every flush, so a server that failed to
-                // load, or was deleted, is dropped from the file. Any exception is swallowed, so a
-                // failed write leaves no trace in the log.
+                // load, or was deleted, is dropped from the file. A failed write is logged, not
+                // thrown, because Dispose and the finalizer flush too.
                 XmlWriter xtw = XmlWriter.Create(datafilename_);
                 xtw.WriteStartDocument();
                 xtw.WriteStartElement("iManage_server_connections");
@@ -689,7 +695,10 @@ namespace iManage10
                 xtw.WriteEndDocument();
                 xtw.Close();
             }
-            catch { }
+            catch (Exception e)
+            {
+                log_.TraceEvent(TraceEventType.Error, 1, "Can't save the server list: \"" + datafilename_ + "\" " + e.Message);
+            }
             }
             #endregion
     }

@@ -803,6 +803,7 @@ namespace iManage10
                 FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read);
                 byte[] vs = new byte[1024];
                 int ii = 0;
+                using (fs)
                 while ((ii = fs.Read(vs, 0, vs.Length)) != 0)
                 {
                     stream.Write(vs, 0, ii);
@@ -830,7 +831,7 @@ namespace iManage10
                 // non unicode symbols are given to iManage Server 10.1 or higher
                 if (!UnicodeErrorMessage(server, JsonConvert.SerializeObject(so)))
                 {
-                    server.UI.ShowLocalizedMessage("MsgCantUpload", filePath, wex.Message, MessageBoxIcon.Error);
+                    server.UI?.ShowLocalizedMessage("MsgCantUpload", filePath, wex.Message, MessageBoxIcon.Error);
                 } else {
                     MessageBox.Show(new WindowWrapper(Connector.theConnector.ParentWindowToGet), wex.Message, Resources.DialogTitle, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
@@ -936,6 +937,7 @@ namespace iManage10
                 {
 					String s = new StackTrace().GetFrame(0).GetMethod().ToString();
 					log_.TraceEvent(TraceEventType.Error, LogID, s + " -> exception: " + wex.Message);
+                    throw new COMException(wex.Message, -1072889815);
                 }
             }
         }
@@ -983,8 +985,8 @@ namespace iManage10
         public string get_doc_parent(CServer server, string customerID, string libraryID, string docID)
         {
             JObject paths = get_doc_paths(server, customerID, libraryID, docID);
-            JArray pathslist = (JArray)paths.SelectToken("data[0]");
-            if (pathslist.Count > 0)
+            JArray pathslist = (JArray)paths?.SelectToken("data[0]");
+            if (pathslist != null && pathslist.Count > 0)
             {
                 JToken latestfolder = pathslist[pathslist.Count - 1];
                 return (string)latestfolder.SelectToken("id");

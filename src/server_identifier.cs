@@ -81,7 +81,7 @@ namespace iManage10
                 if (HttpStatusCode.OK == response.StatusCode)
                 {
                     //Application will load specific IDMSNet-Schema by checking response from/api of serverURL-- if V2 is present load IDMSNet-Schema v2
-                    if (0 >= response.ContentLength)
+                    if (0 == response.ContentLength)
                         return null;
                     return JObject.Parse(new StreamReader(response.GetResponseStream()).ReadToEnd());
                 }

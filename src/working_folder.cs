@@ -271,6 +271,7 @@ namespace iManage10
 
             // Non-string values such as DWORDs count as absent and return defValue.
             String val = rk.GetValue(subkey) as String;
+            rk.Close();
 
             if (!string.IsNullOrEmpty(val))
             {
@@ -312,6 +313,7 @@ namespace iManage10
                 if (hive != null)
                 {
                     val = hive.GetValue(subkey) as String;
+                    hive.Close();
                 }
             }
 
@@ -323,6 +325,7 @@ namespace iManage10
                 if (hive != null)
                 {
                     val = hive.GetValue(subkey) as String;
+                    hive.Close();
                 }
             }
 
@@ -334,6 +337,7 @@ namespace iManage10
                 if (hive != null)
                 {
                     val = hive.GetValue(subkey) as String;
+                    hive.Close();
                 }
             }
 
@@ -345,6 +349,7 @@ namespace iManage10
                 if (hive != null)
                 {
                     val = hive.GetValue(subkey) as String;
+                    hive.Close();
                 }
             }
 

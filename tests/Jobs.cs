@@ -121,7 +121,7 @@ namespace Tests
                 });
                 con.OnMenuItem(ItemId.ID_IMPROPS, file);
                 a.Verify();
-                Assert.Equal(Resources.MenuDocPropsTooltip, title);
+                Assert.Equal(Resources.MenuDocProps, title);
                 Assert.Equal(srv.Url + "/dialogs/document-properties/?protocol=postmessage&id=" + memo, page.OriginalString);
             }
         }

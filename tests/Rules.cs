@@ -26,26 +26,32 @@ namespace Tests
         [InlineData("v1", "V1", typeof(V1_schema))]
         [InlineData("both", "V1 V2", typeof(V2_schema))]
         [InlineData("auth_status", "V1", typeof(V1_schema))]
+        [InlineData("chunked", "V1 V2", typeof(V2_schema))]
         public void ServerIdentifier_reads_the_versions_and_picks_the_schema(string versions, string expected, Type schema)
         {
             using (var srv = new DocServer.Server(FreePort(), versions))
             using (var listener = new HttpListener())
             {
                 string url = srv.Url;
-                if (versions != "auth_status")
+                if (versions == "v1" || versions == "both")
                     srv.Start();
                 else
                 {
-                    // An older server: its /api answer has no version list, only data.auth_status.
+                    // An older server: its /api answer has no version list, only data.auth_status. Or a server that
+                    // sends its answer chunked, without a length.
                     listener.Prefixes.Add(url + "/");
                     listener.Start();
                     Task.Run(() =>
                     {
-                        byte[] answer = Encoding.UTF8.GetBytes("{\"data\":{\"auth_status\":\"ok\"}}");
+                        byte[] answer = Encoding.UTF8.GetBytes(versions == "chunked"
+                            ? "{\"data\":{\"versions\":[{\"name\":\"v1\"},{\"name\":\"v2\"}]}}" : "{\"data\":{\"auth_status\":\"ok\"}}");
                         while (true)
                         {
                             HttpListenerContext c = listener.GetContext();
-                            c.Response.ContentLength64 = answer.Length;
+                            if (versions == "chunked")
+                                c.Response.SendChunked = true;
+                            else
+                                c.Response.ContentLength64 = answer.Length;
                             c.Response.OutputStream.Write(answer, 0, answer.Length);
                             c.Response.Close();
                         }
@@ -77,6 +83,10 @@ namespace Tests
                     Assert.True(st.get_server("127.0.0.1").Use_CredCache && !st.get_server("127.0.0.1").Use_Oauth2);
                     Assert.Equal(srv.Url, st.get_server("127.0.0.1").Url);
                 }
+                // A malformed entry is skipped; the servers after it still load.
+                File.WriteAllText(list, File.ReadAllText(list).Replace("<server ", "<server>not a url</server><server "));
+                using (server_collection st = Collection())
+                    Assert.Equal(2, st.count());
                 File.WriteAllText(list, File.ReadAllText(list).Replace(" version=\"2\"", ""));
                 using (server_collection st = Collection())
                     Assert.Equal(0, st.count());
@@ -190,6 +200,8 @@ namespace Tests
                 Assert.Equal("staff", (string)JArray.Parse(sh.get_trustees(server, "DEMO", "DEMO!F1", "group")).Single()["id"]);
                 string memo = Upload(srv.Url, "Memo.pdf", "memo");
                 Assert.Equal("DEMO!F1", sh.get_doc_parent(server, server.CustomerID, "DEMO", memo));
+                server.disconnect();
+                Assert.Equal("", sh.get_doc_parent(server, server.CustomerID, "DEMO", memo));
             }
         }
 
@@ -281,11 +293,16 @@ namespace Tests
                 a.Verify();
                 Assert.Equal(-1, nowhere.LastErrorCode);
                 Assert.Equal(nowhere.LastError, a.Boxes.Last());
+
+                // No server: there is no session to sign in to, the box tells so and no session comes back.
+                a.Box(DialogResult.OK);
+                Assert.Null(ui.CreateSession(null));
+                a.Verify();
             }
         }
 
         [Fact]
-        public void PickFiles_offers_the_type_filters_of_the_ini()
+        public void PickFiles_offers_the_type_filters_of_the_ini_and_hands_the_sessions_back_when_cancelled()
         {
             using (var srv = StartServer())
             using (var host = new Form())
@@ -300,6 +317,8 @@ namespace Tests
                 using (var st = new server_collection(log_, ui, sh))
                 {
                     st.add_server(ui, sh, srv.Url, false, false);
+                    st.add_server(ui, sh, srv.Url.Replace("127.0.0.1", "localhost"), false, false);
+                    st.set_default_server("127.0.0.1");
                     a.On("sign_in", jdoe_).On("file_picker", f =>
                     {
                         var filter = DialogAnswerer.Find<ComboBox>(f, "type_filter");
@@ -312,6 +331,12 @@ namespace Tests
                     var picked = ui.PickFiles(st, true, true, false, out read_only);
                     a.Verify();
                     Assert.Equal(notes, picked.Single().ID);
+
+                    // Signed in to the other server inside the picker, then cancelled: the server still learns its customer.
+                    a.On("file_picker", "sessions=localhost", "cancel").On("sign_in", jdoe_);
+                    Assert.Empty(ui.PickFiles(st, true, true, false, out read_only));
+                    a.Verify();
+                    Assert.NotNull(st.get_server("localhost").CustomerID);
                 }
             }
         }
