@@ -63,11 +63,11 @@ namespace iManage10
             {
                 IWHostSession2[] sessions =
                     servers.get_servers_def_first(def_cserver, filter_out_notconnected_servers_);
-                using (WFilePicker2 wicker = new WFilePicker2(sessions))
+                using (WFilePicker2 picker = new WFilePicker2(sessions))
                 {
-                    wicker.SelectedSession = def_cserver.Session;
-                    wicker.SetStartingLocation(WPicker2Base.StartingLocationNode.Favorites);
-                    wicker.PickerObject.Caption = (bForNewVersion) ? string.Format(Properties.Resources.TitleSelectForNewVersion, def_cserver.Host) : string.Format(Properties.Resources.TitleOpen, def_cserver.Host);
+                    picker.SelectedSession = def_cserver.Session;
+                    picker.SetStartingLocation(WPicker2Base.StartingLocationNode.Favorites);
+                    picker.PickerObject.Caption = (bForNewVersion) ? string.Format(Properties.Resources.TitleSelectForNewVersion, def_cserver.Host) : string.Format(Properties.Resources.TitleOpen, def_cserver.Host);
 
                     string pdf_filter = imanage_inifile.PDFOpenFilter();
                     // An ini-configured filter replaces the built-in PDF/All filters. Without
@@ -85,55 +85,55 @@ namespace iManage10
                             {
                                 filters.Add(new WOpenTypeFilter(filter_vals[i * 2], i, filter_vals[i * 2 + 1]));
                             }
-                            wicker.PickerObject.TypeFilters = filters;
-                            wicker.PickerObject.SelectedTypeFilterIndex = 0;
+                            picker.PickerObject.TypeFilters = filters;
+                            picker.PickerObject.SelectedTypeFilterIndex = 0;
                         }
                         else
                         {
                             filters.Add(new WOpenTypeFilter("PDF Files", 1, "ACROBAT,PDF"));
                             filters.Add(new WOpenTypeFilter("All Files", 2, "*"));
-                            wicker.PickerObject.TypeFilters = filters;
+                            picker.PickerObject.TypeFilters = filters;
                             // The index here is the filter's ID, 1 = PDF Files, not its list
                             // position, unlike the ini branch above, which uses IDs starting at 0.
-                            wicker.PickerObject.SelectedTypeFilterIndex = 1; // use Application is configured to use PDF... the 2nd filter by default
+                            picker.PickerObject.SelectedTypeFilterIndex = 1; // use Application is configured to use PDF... the 2nd filter by default
                         }
                     }
 
                     if (bForNewVersion)
                     {
-                        wicker.PickerObject.MultipleSelection = false;           // no multiple selection for new version
-                        wicker.PickerObject.MultipleVersionSelection = false;    // no multiple version selection for new version
+                        picker.PickerObject.MultipleSelection = false;           // no multiple selection for new version
+                        picker.PickerObject.MultipleVersionSelection = false;    // no multiple version selection for new version
 
                         WActions acts = new WActions();
                         acts.Add(new WAction(Properties.Resources.button_Select, 1));
-                        wicker.PickerObject.SetActions(acts, true);
+                        picker.PickerObject.SetActions(acts, true);
                     }
                     else
                     {
-                        wicker.PickerObject.MultipleSelection = bMultiSelect; 
+                        picker.PickerObject.MultipleSelection = bMultiSelect; 
                         WActions actions = new WActions();
                         actions.Add(new WAction(Properties.Resources.button_Open, 1));
                         actions.Add(new WAction(Properties.Resources.button_OpenReadOnly, 2));
-                        wicker.PickerObject.SetActions(actions, true);
+                        picker.PickerObject.SetActions(actions, true);
                     }
 
-                    if (DialogResult.OK == wicker.ShowModal())
+                    if (DialogResult.OK == picker.ShowModal())
                     {
                         // The domain of the session the user ended on decides the server, so every
                         // picked profile is tied to that one server.
-                        CServer selected_cserver = servers.get_server(wicker.SelectedSession.Domain);// wicker.SelectedSession.Domain select server by name in wicker.SelectedSession
-                        foreach (IWDocumentProfile profile in wicker.SelectedDocuments)
+                        CServer selected_cserver = servers.get_server(picker.SelectedSession.Domain);// picker.SelectedSession.Domain select server by name in picker.SelectedSession
+                        foreach (IWDocumentProfile profile in picker.SelectedDocuments)
                         {
                             pickedProfiles.Add(new PickedProfile(selected_cserver, profile));
                         }
-                        if (null != wicker.PickerObject.SelectedAction)
+                        if (null != picker.PickerObject.SelectedAction)
                         {
-                            is_readonly = (2 == wicker.PickerObject.SelectedAction.ID);
+                            is_readonly = (2 == picker.PickerObject.SelectedAction.ID);
                         }
                     }
                     // Hands the sessions back to the collection after use, also when the dialog
                     // is cancelled.
-                    servers.get_back_sessions(sessions, wicker.SelectedSession.Domain);
+                    servers.get_back_sessions(sessions, picker.SelectedSession.Domain);
                 }
             }
             else
