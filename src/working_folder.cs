@@ -214,9 +214,9 @@ namespace iManage10
 
         protected static bool check_folder_for_database(String folder, String database) {
             // The folder's desktop.ini is read: section "imanage.prf", key "prf".
-            const String canary_sentinel = "imanage.prf";
+            const String prf_section = "imanage.prf";
             var ini_file = new IniParser(path_helper.ensure_separator_at_end(folder) + "\\desktop.ini");
-            var profile = ini_file.GetValue(canary_sentinel, "prf", "");
+            var profile = ini_file.GetValue(prf_section, "prf", "");
             if (String.IsNullOrEmpty(profile))
             {
                 // A folder with no profile entry is accepted for any database.
