@@ -18,7 +18,6 @@ using Newtonsoft.Json.Bson;
 namespace iManage10
 {
     using Galtarix.PowerPDF.globals;
-    using EntryObject = System.Collections.Generic.KeyValuePair<string, object>;
 
     public class server_handler
     {
@@ -112,9 +111,7 @@ namespace iManage10
 			
             do
             {
-    			var x = imanage_inifile.DontUseOauth2();
-    			bool? use_o2 = !x;
-                var tp = ui.get_new_connection(defurl, (bool)use_o2, true, s=> { return server_identifier.get_versions(s, log_).Contains("V2"); });
+                var tp = ui.get_new_connection(defurl, !imanage_inifile.DontUseOauth2(), true, s=> { return server_identifier.get_versions(s, log_).Contains("V2"); });
                 if (tp == null) { return null; }
                 
                 String connect_url = tp.Item1;
@@ -240,7 +237,6 @@ namespace iManage10
             JObject o = get_info(server, String.Format(server.Schema.system_config, server.Url, server.CustomerID));
             if (o != null)
             {
-                var tk = o.SelectToken("data");
                 return (string)o.SelectToken("data.Version");
             }
             return string.Empty;
@@ -625,10 +621,10 @@ namespace iManage10
             JObject o = get_docproperties(doc);
             if (o != null && o["data"] != null)
             {
-                string data = ((string)o["data"].ToString());
+                string data = o["data"].ToString();
                 if (!string.IsNullOrEmpty(data))
                 {
-                    PickedProfile pp = new PickedProfile(data, (string)null, (string)null);
+                    PickedProfile pp = new PickedProfile(data, null, null);
                     if (pp != null)
                     {
                         doc.UpdateProfile(pp);
@@ -759,7 +755,7 @@ namespace iManage10
                 uri = String.Format(server.Schema.doc_file, server.Url, server.CustomerID, pp.LibraryID, saveLocationId);
 
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-            HttpWebRequest httpRequest = (HttpWebRequest)WebRequest.CreateHttp(uri);
+            HttpWebRequest httpRequest = WebRequest.CreateHttp(uri);
             if (optSaveAs == SAVEASOPTION.SA_REPLACEORIGINAL)
                 httpRequest.Method = "PUT";
             else
@@ -973,7 +969,7 @@ namespace iManage10
             JObject o = get_info(server, String.Format(server.Schema.doc, server.Url, customerID, libraryID, docID));
             if (o != null)
             {
-                return ((string)o["data"].ToString());
+                return o["data"].ToString();
             }
             return string.Empty;
         }
@@ -1002,7 +998,7 @@ namespace iManage10
             if (o != null)
             {
                 o["data"]["connector_state"] = (DOCSTATE.NOT_EXIST == doc.State) ? "default" : (DOCSTATE.SELECTED == doc.State) ? "selected" : (DOCSTATE.OPENED == doc.State) ? "opened" : (DOCSTATE.MODIFIED == doc.State) ? "modified" : "n/a";
-                return ((string)o["data"].ToString());
+                return o["data"].ToString();
             }
             return string.Empty;
         }

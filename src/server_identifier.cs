@@ -30,7 +30,7 @@ namespace iManage10
             JObject version_response = get_api_version(server_url, log);
             if (null != version_response)
             {
-                foreach (JToken ver in ((JToken)version_response).SelectTokens("$..versions[*].name"))
+                foreach (JToken ver in version_response.SelectTokens("$..versions[*].name"))
                 {
                     result.Add(((string)ver).ToUpper());
                 }
@@ -38,7 +38,7 @@ namespace iManage10
                 {
                     // Only when no version names were found, so a server that lists versions never
                     // gets "V1" added this way.
-                    if (null != ((JToken)version_response).SelectToken("$.data.auth_status"))
+                    if (null != version_response.SelectToken("$.data.auth_status"))
                     {
                         result.Add("V1");
                     }
@@ -110,7 +110,7 @@ namespace iManage10
             JObject version_response = get_api_version(server_url, log);
             if (null != version_response)
             {
-                foreach (JToken ver in ((JToken)version_response).SelectTokens("$..versions[*].name"))
+                foreach (JToken ver in version_response.SelectTokens("$..versions[*].name"))
                 {
                     if (ver.ToString().ToLower() == "v2")
                     {

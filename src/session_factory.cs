@@ -32,26 +32,22 @@ namespace iManage10
                     // entry.
                     if (use_credcache)
                     {
-                        IWHostSession2 oauth2_cacheable_session = WHostFactory.CreateOAuth2CacheableSession(imanage_globals.get_vendor_guid(), url, imanage_globals.get_oauth2_clientid());
-                        return oauth2_cacheable_session;
+                        return WHostFactory.CreateOAuth2CacheableSession(imanage_globals.get_vendor_guid(), url, imanage_globals.get_oauth2_clientid());
                     }
                     else
                     {
-                        IWHostSession2 oauth2_session = WHostFactory.CreateOAuth2Session(url, imanage_globals.get_oauth2_clientid());
-                        return oauth2_session;
+                        return WHostFactory.CreateOAuth2Session(url, imanage_globals.get_oauth2_clientid());
                     }
                 }
                 else
                 {
                     if (use_credcache)
                     {
-                        IWHostSession2 cacheable_session2 = WHostFactory.CreateCacheableSession(imanage_globals.get_vendor_guid(), url);
-                        return cacheable_session2;
+                        return WHostFactory.CreateCacheableSession(imanage_globals.get_vendor_guid(), url);
                     }
                     else
                     {
-                        IWHostSession2 session2 = WHostFactory.CreateSession2(url);
-                        return session2;
+                        return WHostFactory.CreateSession2(url);
                     }
                 }
             }
