@@ -481,18 +481,18 @@ namespace iManage10
             var schema = server_identifier.get_schema(url, log_);
             var versions = server_identifier.get_versions(url, log_); 
 
-            CServer server0;
+            CServer server;
             if (is_test_)
             {
-                server0 = new test_server(url, versions, sh);
+                server = new test_server(url, versions, sh);
             }
             else
             {
-                server0 = (IWServer)new IWServer(
+                server = new IWServer(
                 session, schema, versions, sh, ui, use_oauth2, use_cred_cache);
             }
 
-            return server0;
+            return server;
         }
 
         
@@ -561,9 +561,9 @@ namespace iManage10
                             // servers.
                             if (xtr.Name == "iManage_server_connections")
                             {
-                                string version0 = xtr["version"];
-                                if (version0 != null)
-                                    last_imanage_dat_format = version0;
+                                string version = xtr["version"];
+                                if (version != null)
+                                    last_imanage_dat_format = version;
 
                                 if (last_imanage_dat_format != null)
                                     continue;
